@@ -11,6 +11,9 @@ namespace ZensaLix {
         private System.Collections.Hashtable CONF_colors = new System.Collections.Hashtable();
         private System.Collections.Hashtable CONF_tabcheck = new System.Collections.Hashtable();
         private string CONF_dockbar = "top";
+        private MainForm mainForm;
+        // The colour dialog's custom colours
+        private int[] m_CustomColors = new int[16];
         
         public Options(MainForm _mainForm) {
             mainForm = _mainForm;
@@ -364,6 +367,8 @@ namespace ZensaLix {
                         else if (varArray[0].StartsWith("CONF_realname")) { CONF_realname.Text = varArray[1]; }
                         else if (varArray[0].StartsWith("CONF_autojoin")) { CONF_autojoin.Text = varArray[1]; }
                         else if (varArray[0].StartsWith("CONF_dockbar")) { CONF_dockbar = varArray[1]; }
+                        else if (varArray[0].StartsWith("CONF_serverhost")) { CONF_serverhost.Text = varArray[1]; }
+                        else if (varArray[0].StartsWith("CONF_serverport")) { CONF_serverport.Text = varArray[1]; }
                     }
                     // The loop ends when Peek returns -1 at end of file. Every line is read once,
                     // in file order.
@@ -427,6 +432,103 @@ namespace ZensaLix {
             TabCheck8.Checked = (bool)CONF_tabcheck[8];
             TabCheck9.Checked = (bool)CONF_tabcheck[9];
             TabCheck10.Checked = (bool)CONF_tabcheck[10];
+        }
+
+        /// <summary>
+        /// Writes every key LoadConfig reads, in the form it reads them, then has the main form
+        /// read the file again.
+        /// </summary>
+        public void SaveConfig() {
+            StreamWriter config = new StreamWriter(mainForm.ConfigFile);
+            config.WriteLine("CONF_usetimestamp=" + CONF_usetimestamp.Checked);
+            config.WriteLine("CONF_font=" + CONF_font.Text);
+            config.WriteLine("CONF_timestamp=" + CONF_timestamp.Text);
+            config.WriteLine("CONF_stripmirc=" + CONF_stripmirc.Checked);
+            config.WriteLine("CONF_winampmsg1=" + CONF_winampmsg1.Text);
+            config.WriteLine("CONF_winampmsg2=" + CONF_winampmsg2.Text);
+            config.WriteLine("CONF_winampouttype1=" + CONF_winampouttype1.Checked);
+            config.WriteLine("CONF_winampouttype2=" + CONF_winampouttype2.Checked);
+            string[] tmpColors = new string[31];
+            for (int i = 0; i < 31; i++) {
+                Color color = (Color)CONF_colors[i + 1];
+                tmpColors[i] = color.R + "," + color.G + "," + color.B;
+            }
+            config.WriteLine("CONF_colors=" + string.Join("¦", tmpColors));
+            config.WriteLine("CONF_layout=" + CONF_layout2.Checked);
+            config.WriteLine("CONF_tabcheck=" + string.Join("¦", new string[] { TabCheck1.Checked.ToString(), TabCheck2.Checked.ToString(), TabCheck3.Checked.ToString(), TabCheck4.Checked.ToString(), TabCheck5.Checked.ToString(), TabCheck6.Checked.ToString(), TabCheck7.Checked.ToString(), TabCheck8.Checked.ToString(), TabCheck9.Checked.ToString(), TabCheck10.Checked.ToString() }));
+            config.WriteLine("CONF_openwinmsg=" + CONF_openwinmsg.Checked);
+            config.WriteLine("CONF_openwinpriv=" + CONF_openwinpriv.Checked);
+            config.WriteLine("CONF_showtopic=" + CONF_showtopic.Checked);
+            config.WriteLine("CONF_prefixsys=" + CONF_prefixsys.Text);
+            config.WriteLine("CONF_prefixuser=" + CONF_prefixuser.Text);
+            config.WriteLine("CONF_prefixctcp=" + CONF_prefixctcp.Text);
+            config.WriteLine("CONF_prefixemote=" + CONF_prefixemote.Text);
+            config.WriteLine("CONF_usehighlight=" + CONF_usehighlight.Checked);
+            config.WriteLine("CONF_flash1=" + CONF_flash1.Checked);
+            config.WriteLine("CONF_flash2=" + CONF_flash2.Checked);
+            config.WriteLine("CONF_highflashtime=" + CONF_highflashtime.Value);
+            config.WriteLine("CONF_highlight=" + CONF_highlight.Text);
+            config.WriteLine("CONF_flashwhole=" + CONF_flashwhole.Checked);
+            config.WriteLine("CONF_customcolors=" + string.Join("¦", Array.ConvertAll(m_CustomColors, c => c.ToString())));
+            config.WriteLine("CONF_logfolder=" + CONF_logfolder.Text);
+            config.WriteLine("CONF_logprivchat=" + CONF_logprivchat.Checked);
+            config.WriteLine("CONF_logchannels=" + CONF_logchannels.Checked);
+            config.WriteLine("CONF_logmakefolder=" + CONF_logmakefolder.Checked);
+            config.WriteLine("CONF_logusetimestamp=" + CONF_logusetimestamp.Checked);
+            config.WriteLine("CONF_logtimestamp=" + CONF_logtimestamp.Text);
+            config.WriteLine("CONF_logstripmirc=" + CONF_logstripmirc.Checked);
+            config.WriteLine("CONF_usetray=" + CONF_usetray.Checked);
+            config.WriteLine("CONF_minimizetray=" + CONF_minimizetray.Checked);
+            config.WriteLine("CONF_autoupdate=" + CONF_autoupdate.Checked);
+            config.WriteLine("CONF_autoinvite=" + CONF_autoinvite.Checked);
+            config.WriteLine("CONF_alwaysontop=" + CONF_alwaysontop.Checked);
+            config.WriteLine("CONF_keepopen=" + CONF_keepopen.Checked);
+            config.WriteLine("CONF_rejoinkick=" + CONF_rejoinkick.Checked);
+            config.WriteLine("CONF_linksdefault=" + CONF_linksdefault.Checked);
+            config.WriteLine("CONF_linksbrowser=" + CONF_linksbrowser.Text);
+            config.WriteLine("CONF_nickcolors=" + CONF_nickcolors.Checked);
+            config.WriteLine("CONF_useident=" + CONF_useident.Checked);
+            config.WriteLine("CONF_identnick=" + CONF_identnick.Text);
+            config.WriteLine("CONF_identsys=" + CONF_identsys.Text);
+            config.WriteLine("CONF_identport=" + CONF_identport.Text);
+            config.WriteLine("CONF_autoreconnect=" + CONF_autoreconnect.Checked);
+            config.WriteLine("CONF_reconnectafter=" + CONF_reconnectafter.Value);
+            config.WriteLine("CONF_quitmsg=" + CONF_quitmsg.Text);
+            config.WriteLine("CONF_usernick=" + CONF_usernick.Text);
+            config.WriteLine("CONF_nick2=" + CONF_nick2.Text);
+            config.WriteLine("CONF_nick=" + CONF_nick.Text);
+            config.WriteLine("CONF_realname=" + CONF_realname.Text);
+            config.WriteLine("CONF_autojoin=" + CONF_autojoin.Text);
+            config.WriteLine("CONF_dockbar=" + CONF_dockbar);
+            config.WriteLine("CONF_serverhost=" + CONF_serverhost.Text);
+            config.WriteLine("CONF_serverport=" + CONF_serverport.Text);
+            config.Close(); config = null;
+            mainForm.LoadConfig();
+        }
+
+        // Escape closes the dialog without saving.
+        private void Options_KeyDown(object Sender, KeyEventArgs e) {
+            if (e.KeyCode == Keys.Escape) {
+                Dispose();
+            }
+        }
+
+        private void ConfigForm_HandleDestroyed(object Sender, EventArgs e) {
+            mainForm.options = null;
+        }
+
+        // A colour button opens the colour dialog; Name "Color7" is CONF_colors[7].
+        private void Color_Click(object Sender, EventArgs e) {
+            Button button = (Button)Sender;
+            ColorDialog dialog = new ColorDialog();
+            dialog.CustomColors = m_CustomColors;
+            dialog.Color = button.BackColor;
+            if (dialog.ShowDialog(this) == DialogResult.OK) {
+                CONF_colors[Convert.ToInt32(button.Name.Substring(5))] = dialog.Color;
+                button.BackColor = dialog.Color;
+            }
+            m_CustomColors = dialog.CustomColors;
+            dialog.Dispose();
         }
 
         /// <summary>

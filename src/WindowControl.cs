@@ -346,6 +346,8 @@ namespace ZensaLix
             messageBox.MouseUp += Messages_MouseClick;
             messageBox.KeyUp += Messages_KeyUp;
             messageBox.MouseMove += Messages_MouseMove;
+            messageBox.Click += Messages_Click;
+            messageBox.MouseWheel += Messages_MouseWheel;
 
             //Splitters
             splitContainer = new SplitContainer();

@@ -1,0 +1,28 @@
+using System;
+using System.Windows.Forms;
+
+namespace ZensaLix
+{
+    /// <summary>
+    /// A server, channel or query window. Name is the lookup key WindowControl uses.
+    /// </summary>
+    public class FormWindow : Form
+    {
+        public bool isActive = true;
+        public bool isConnected = false;
+        public bool isFlashing = false;
+        public bool Reconnect;
+        public string NewName = "";
+        public string Server;
+        public int Port;
+
+        public FormWindow(string _Name, MainForm _mainForm, string _Server, int _Port, bool _Reconnect)
+        {
+            Name = _Name;
+            Server = _Server;
+            Port = _Port;
+            Reconnect = _Reconnect;
+            ShowInTaskbar = false;
+        }
+    }
+}
