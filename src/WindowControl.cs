@@ -1622,8 +1622,8 @@ namespace ZensaLix
                         RemoveDock(_Name);
 
                         // Closing the last remaining window also disposes the main form, which
-                        // ends the client.
-                        if (GetWindowCount() <= 0)
+                        // ends the client, unless the main form is already being disposed.
+                        if (GetWindowCount() <= 0 && !mainForm.Disposing)
                         {
                             mainForm.Dispose();
                         }
