@@ -36,6 +36,8 @@ namespace ZensaLix.Tests
             File.WriteAllText(Path.Combine(Dir, "config.ini"), "CONF_serverhost=" + Server + "\nCONF_serverport=" + ((IPEndPoint)listener.LocalEndpoint).Port
                 + "\nCONF_nick=me\nCONF_nick2=me_\nCONF_autojoin=#test\nCONF_reconnectafter=1\nCONF_quitmsg=bye\n" + _Config);
             Environment.CurrentDirectory = Dir;
+            // The pointer stays off the windows: moves over their text change their menus.
+            Cursor.Position = new System.Drawing.Point(0, 0);
             Form = new MainForm();
             Form.Show();
             Accept();
