@@ -24,5 +24,14 @@ namespace ZensaLix
             Reconnect = _Reconnect;
             ShowInTaskbar = false;
         }
+        // Mono keeps its MDI handlers on a window taken out of the main window (Dock), and they
+        // fail when it moves.
+        protected override void OnLocationChanged(EventArgs e)
+        {
+            if (IsMdiChild)
+            {
+                base.OnLocationChanged(e);
+            }
+        }
     }
 }
