@@ -76,6 +76,15 @@ namespace ZensaLix
             settings.SaveConfig();
             settings.Dispose();
             Load += MainForm_Load;
+            // Mono raises an MDI child's Activated only the first time; this follows every change.
+            MdiChildActivate += MainForm_MdiChildActivate;
+        }
+        private void MainForm_MdiChildActivate(object Sender, EventArgs e)
+        {
+            if (ActiveMdiChild != null)
+            {
+                windowControl.ChangeFocus(ActiveMdiChild, e);
+            }
         }
         private void MainForm_Load(object Sender, EventArgs e)
         {

@@ -2202,7 +2202,9 @@ namespace ZensaLix
         private void Messages_MouseClick(object Sender, MouseEventArgs e)
         {
             RichTextBox messageBox = (RichTextBox)Sender;
-            if (messageBox != null && messageBox.SelectedText == "")
+            // Under Mono the mouse-up of the click that opened the menu can come after its Close
+            // item has disposed the window.
+            if (messageBox != null && messageBox.FindForm() != null && messageBox.SelectedText == "")
             {
                 TextBox inputBox = GetInputTextBox(messageBox.FindForm().Name);
                 if (inputBox != null)
@@ -2214,7 +2216,7 @@ namespace ZensaLix
         private void Messages_KeyUp(object Sender, EventArgs e)
         {
             RichTextBox messageBox = (RichTextBox)Sender;
-            if (messageBox != null)
+            if (messageBox != null && messageBox.FindForm() != null)
             {
                 TextBox inputBox = GetInputTextBox(messageBox.FindForm().Name);
                 if (inputBox != null)

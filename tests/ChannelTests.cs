@@ -95,6 +95,7 @@ namespace ZensaLix.Tests
                 menu[6].PerformClick();
                 irc.Expect("PART #test");
                 Assert.False(irc.Windows.CheckWindow(Channel));
+                Assert.Equal(IrcServer.Server, irc.Windows.GetSelectedWindow());
             }
         }
 

@@ -137,15 +137,16 @@ namespace ZensaLix.Tests
             Handle(":srv 353 me = #test :@me +ann bob", () => Form.Channel(Channel).Users.Count == 3);
             Handle(":srv 352 me #test bobid bob.host srv bob H :0 Bob", () => ((ChannelControl.User)Form.Channel(Channel).Users["bob"]).Host == "bob.host");
         }
-        // Raises a control's event as a user's key or mouse would, through its On... method.
-        public static void Raise(Control _Control, string _Method, EventArgs _e)
+        // Raises a control's event as a user's key or mouse would, through its On... or Process...
+        // method.
+        public static object Raise(Control _Control, string _Method, object _e)
         {
             Type type = _Control.GetType();
             while (type.GetMethod(_Method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly) == null)
             {
                 type = type.BaseType;
             }
-            type.GetMethod(_Method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly).Invoke(_Control, new object[] { _e });
+            return type.GetMethod(_Method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly).Invoke(_Control, new object[] { _e });
         }
         public FormWindow Window(string _Name)
         {

@@ -20,12 +20,12 @@ namespace ZensaLix.Tests
                 irc.JoinTest();
                 TextBox input = irc.Windows.GetInputTextBox(Channel);
                 input.Text = "hello all";
-                irc.Window(Channel).AcceptButton.PerformClick();
+                IrcServer.Raise(input, "ProcessDialogKey", Keys.Enter);
                 irc.Expect("PRIVMSG #test :hello all");
                 Assert.Equal("", input.Text);
                 Assert.Contains("<me> hello all", irc.Text(Channel));
                 input.Text = "/topic #test :new";
-                irc.Window(Channel).AcceptButton.PerformClick();
+                IrcServer.Raise(input, "ProcessDialogKey", Keys.Enter);
                 irc.Expect("TOPIC #test :new");
 
                 input.Text = "draft";
@@ -45,7 +45,7 @@ namespace ZensaLix.Tests
                 Assert.True(tab.Handled);
 
                 input.Text = "/clear";
-                irc.Window(Channel).AcceptButton.PerformClick();
+                IrcServer.Raise(input, "ProcessDialogKey", Keys.Enter);
                 Assert.Equal("", irc.Text(Channel));
             }
         }
