@@ -54,10 +54,8 @@ namespace ZensaLix
             toolStrip1.Name = "toolStrip1";
             toolStrip1.GripStyle = ToolStripGripStyle.Hidden;
             toolStrip1.Stretch = true;
-            toolStrip1.Visible = false;
             toolStripContainer1 = new ToolStripContainer();
             toolStripContainer1.Name = "toolStripContainer1";
-            toolStripContainer1.Visible = false;
             // The children's AcceptButton: Enter in an input box clicks it.
             SendButton = new Button();
             SendButton.Name = "SendButton";
@@ -65,7 +63,6 @@ namespace ZensaLix
             SendButton.TabStop = false;
             SendButton.Click += SendButton_Click;
             toolStripContainer1.ContentPanel.Controls.Add(SendButton);
-            Controls.Add(toolStripContainer1);
 
             windowControl = new WindowControl(this);
             serverControl = new ServerControl(this);
@@ -75,6 +72,10 @@ namespace ZensaLix
             Options settings = new Options(this);
             settings.SaveConfig();
             settings.Dispose();
+            // The dock bar is placed once, before its container joins the form: under Mono a strip
+            // on the left or right placed later lays itself out without end.
+            SetDockBar();
+            Controls.Add(toolStripContainer1);
             Load += MainForm_Load;
             // Mono raises an MDI child's Activated only the first time; this follows every change.
             MdiChildActivate += MainForm_MdiChildActivate;
@@ -140,7 +141,6 @@ namespace ZensaLix
             {
                 windowControl.ConvertTopic(ShowTopic);
             }
-            SetDockBar();
         }
         // Puts the dock bar into the container's panel named by CONF_dockbar.
         private void SetDockBar()
@@ -153,7 +153,6 @@ namespace ZensaLix
                 case "left": panel = toolStripContainer1.LeftToolStripPanel; dock = DockStyle.Left; break;
                 case "right": panel = toolStripContainer1.RightToolStripPanel; dock = DockStyle.Right; break;
             }
-            panel.Controls.Add(toolStrip1);
             toolStripContainer1.Dock = dock;
             if (dock == DockStyle.Top || dock == DockStyle.Bottom)
             {
@@ -165,6 +164,7 @@ namespace ZensaLix
                 toolStrip1.LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow;
                 toolStripContainer1.Width = 110;
             }
+            panel.Controls.Add(toolStrip1);
         }
         private void Menu_Settings(object Sender, EventArgs e)
         {

@@ -145,6 +145,12 @@ namespace ZensaLix.Tests
                 Assert.Equal("rob", ((ToolStripControlHost)items["!rob¦" + Server]).Control.Controls[0].Text);
                 Assert.True(irc.Windows.CheckWindow("!rob¦" + Server));
             }
+            using (IrcServer irc = new IrcServer("CONF_dockbar=left\n"))
+            {
+                irc.JoinTest();
+                Assert.Same(irc.Form.toolStripContainer1.LeftToolStripPanel, irc.Form.toolStrip1.Parent);
+                Assert.False(irc.Form.toolStrip1.Items[Channel].IsOnOverflow);
+            }
         }
 
         [Fact]
