@@ -92,10 +92,13 @@ namespace ZensaLix.Tests
                 irc.Expect("MODE #test -m");
                 menu[4].PerformClick();
                 Assert.Equal("", irc.Text(Channel));
+                RichTextBox messageBox = irc.Windows.GetRichTextBox(Channel);
                 menu[6].PerformClick();
                 irc.Expect("PART #test");
                 Assert.False(irc.Windows.CheckWindow(Channel));
                 Assert.Equal(IrcServer.Server, irc.Windows.GetSelectedWindow());
+                // Under Mono the right button's release comes after the menu closed the window.
+                IrcServer.Raise(messageBox, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 1, 1, 0));
             }
         }
 
