@@ -117,7 +117,7 @@ namespace ZensaLix
         /// <summary>
         /// The highest mode a user holds gives the prefix: @ op, % halfop, + voice.
         /// </summary>
-        public static string Prefix(User _User)
+        private static string Prefix(User _User)
         {
             if (_User.Modes.IndexOf('o') > -1) { return "@"; }
             if (_User.Modes.IndexOf('h') > -1) { return "%"; }
