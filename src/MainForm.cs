@@ -48,7 +48,6 @@ namespace ZensaLix
             Text = "IRC";
             IsMdiContainer = true;
             ClientSize = new Size(800, 600);
-            Menu = new MainMenu(new MenuItem[] { new MenuItem("Settings", Menu_Settings) });
 
             toolStrip1 = new ToolStrip();
             toolStrip1.Name = "toolStrip1";
@@ -76,6 +75,10 @@ namespace ZensaLix
             // on the left or right placed later lays itself out without end.
             SetDockBar();
             Controls.Add(toolStripContainer1);
+            // A MenuStrip, not a MainMenu: under Mono a MainMenu keeps Alt+click from the dock bar.
+            MainMenuStrip = new MenuStrip();
+            MainMenuStrip.Items.Add("Settings", null, Menu_Settings);
+            Controls.Add(MainMenuStrip);
             Load += MainForm_Load;
             // Mono raises an MDI child's Activated only the first time; this follows every change.
             MdiChildActivate += MainForm_MdiChildActivate;
@@ -363,6 +366,11 @@ namespace ZensaLix
         /// </summary>
         public void Input_Changed(object Sender, KeyEventArgs e)
         {
+            // Under Mono a box with AcceptsTab inserts the tab on KeyDown, before TextBox_Pressed.
+            if (e.KeyCode == Keys.Tab)
+            {
+                e.SuppressKeyPress = true;
+            }
             TextBox inputBox = (TextBox)Sender;
             ArrayList history = (ArrayList)History[inputBox.FindForm().Name];
             if (history == null || history.Count == 0)

@@ -40,9 +40,9 @@ namespace ZensaLix.Tests
                 IrcServer.Raise(input, "OnKeyDown", new KeyEventArgs(Keys.Down));
                 Assert.Equal("draft", input.Text);
 
-                KeyPressEventArgs tab = new KeyPressEventArgs('\t');
-                IrcServer.Raise(input, "OnKeyPress", tab);
-                Assert.True(tab.Handled);
+                KeyEventArgs tab = new KeyEventArgs(Keys.Tab);
+                IrcServer.Raise(input, "OnKeyDown", tab);
+                Assert.True(tab.SuppressKeyPress);
 
                 input.Text = "/clear";
                 IrcServer.Raise(input, "ProcessDialogKey", Keys.Enter);

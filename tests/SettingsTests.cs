@@ -15,7 +15,7 @@ namespace ZensaLix.Tests
         }
         private static Options Open(IrcServer _Irc)
         {
-            _Irc.Form.Menu.MenuItems[0].PerformClick();
+            _Irc.Form.MainMenuStrip.Items[0].PerformClick();
             return _Irc.Form.options;
         }
         private static string ConfigLine(IrcServer _Irc, string _Key)
