@@ -2246,7 +2246,7 @@ namespace ZensaLix
                         if (nextSpace > lastSpace)
                         {
                             string foundString = txt.Substring(lastSpace, (nextSpace - lastSpace)).Trim();
-                            if (foundString.StartsWith("#") && foundString.IndexOf("\\n") == -1)
+                            if (foundString.StartsWith("#") && foundString.IndexOf("\n") == -1)
                             {
                                 // Colons are removed before joining. A server window has no "¦",
                                 // so its whole name is used as the server.
@@ -2280,7 +2280,7 @@ namespace ZensaLix
                     {
                         string foundString = txt.Substring(lastSpace, (nextSpace - lastSpace)).Trim();
 
-                        if (foundString.StartsWith("#") && foundString.IndexOf("\\n") == -1)
+                        if (foundString.StartsWith("#") && foundString.IndexOf("\n") == -1)
                         {
                             if (messageBox.Cursor != Cursors.Hand)
                             {

@@ -163,6 +163,14 @@ namespace ZensaLix.Tests
                 irc.Expect("TOPIC #other");
                 menu[3].PerformClick();
                 irc.Expect("MODE #other");
+
+                // A channel word at the end of a line that another line follows is not taken.
+                irc.Handle(":bob!b@h PRIVMSG #test :see #end", () => irc.Text(Channel).Contains("#end"));
+                irc.Handle(":bob!b@h PRIVMSG #test :next", () => irc.Text(Channel).EndsWith("next"));
+                messageBox.SelectionStart = messageBox.Text.IndexOf("#end") + 2;
+                IrcServer.Raise(messageBox, "OnClick", EventArgs.Empty);
+                irc.Form.serverControl.SendRaw("MARK", IrcServer.Server);
+                Assert.Equal("MARK", irc.Expect(""));
             }
         }
     }
