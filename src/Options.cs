@@ -230,152 +230,156 @@ namespace ZensaLix {
             if (File.Exists(mainForm.ConfigFile)) {
                 string[] varArray;
                 StreamReader config = new StreamReader(mainForm.ConfigFile);
-                while (config.Peek() >= 0) {
-                    // Each line is split on '=' only. A line whose value itself contains '=' gives
-                    // more than two parts and is skipped whole by the length check below.
-                    varArray = config.ReadLine().Split('=');
+                try {
+                    while (config.Peek() >= 0) {
+                        // Each line is split on '=' only. A line whose value itself contains '=' gives
+                        // more than two parts and is skipped whole by the length check below.
+                        varArray = config.ReadLine().Split('=');
                         
-                    // make sure we have a length of two after the split...
-                    if (varArray.Length == 2) {
-                        // Keys are matched with StartsWith in this order, so the first branch
-                        // whose name prefixes the key wins. A boolean counts as true only for the
-                        // text "true" in any letter case; anything else reads as false.
-                        if (varArray[0].StartsWith("CONF_usetimestamp")) { CONF_usetimestamp.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_font")) { CONF_font.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_timestamp")) { CONF_timestamp.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_stripbold")) { CONF_stripmirc.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_stripmirc")) { CONF_stripmirc.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_winampmsg1")) { CONF_winampmsg1.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_winampmsg2")) { CONF_winampmsg2.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_winampouttype1")) { CONF_winampouttype1.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_winampouttype2")) { CONF_winampouttype2.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_colors")) {
-                            // The value holds 31 entries separated by '¦', each written as
-                            // "r,g,b". For example, "255,0,0" at position 5 replaces key 6 with
-                            // red.
-                            string[] tmpColors = varArray[1].Split('¦');
-                            // -1 marks a component that failed to parse. An entry is applied only
-                            // if all three components converted.
-                            int red = -1;
-                            int green = -1;
-                            int blue = -1;
-                            // If the count is not exactly 31, the whole line is ignored and all
-                            // default colours stay.
-                            if (tmpColors.Length == 31) {
-                                string[] tmpColor = null;
-                                for (int i = 0; i < tmpColors.Length; i++) {
-                                    tmpColor = tmpColors[i].Split(',');
-                                    if (tmpColor.Length == 3) {
-                                        try { red = Convert.ToInt32(tmpColor[0]); } catch { }
-                                        try { green = Convert.ToInt32(tmpColor[1]); } catch { }
-                                        try { blue = Convert.ToInt32(tmpColor[2]); } catch { }
-                                        if ((red > -1) && (green > -1) && (blue > -1)) {
-                                            // The old entry is removed before Add, because
-                                            // Hashtable.Add throws when the key already exists.
-                                            CONF_colors.Remove((i + 1));
-                                            CONF_colors.Add((i + 1), Color.FromArgb(red, green, blue));
+                        // make sure we have a length of two after the split...
+                        if (varArray.Length == 2) {
+                            // Keys are matched with StartsWith in this order, so the first branch
+                            // whose name prefixes the key wins. A boolean counts as true only for the
+                            // text "true" in any letter case; anything else reads as false.
+                            if (varArray[0].StartsWith("CONF_usetimestamp")) { CONF_usetimestamp.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_font")) { CONF_font.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_timestamp")) { CONF_timestamp.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_stripbold")) { CONF_stripmirc.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_stripmirc")) { CONF_stripmirc.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_winampmsg1")) { CONF_winampmsg1.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_winampmsg2")) { CONF_winampmsg2.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_winampouttype1")) { CONF_winampouttype1.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_winampouttype2")) { CONF_winampouttype2.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_colors")) {
+                                // The value holds 31 entries separated by '¦', each written as
+                                // "r,g,b". For example, "255,0,0" at position 5 replaces key 6 with
+                                // red.
+                                string[] tmpColors = varArray[1].Split('¦');
+                                // -1 marks a component that failed to parse or lies outside 0 to 255.
+                                // An entry is applied only if all three components converted.
+                                int red = -1;
+                                int green = -1;
+                                int blue = -1;
+                                // If the count is not exactly 31, the whole line is ignored and all
+                                // default colours stay.
+                                if (tmpColors.Length == 31) {
+                                    string[] tmpColor = null;
+                                    for (int i = 0; i < tmpColors.Length; i++) {
+                                        tmpColor = tmpColors[i].Split(',');
+                                        if (tmpColor.Length == 3) {
+                                            try { red = Convert.ToByte(tmpColor[0]); } catch { }
+                                            try { green = Convert.ToByte(tmpColor[1]); } catch { }
+                                            try { blue = Convert.ToByte(tmpColor[2]); } catch { }
+                                            if ((red > -1) && (green > -1) && (blue > -1)) {
+                                                // The old entry is removed before Add, because
+                                                // Hashtable.Add throws when the key already exists.
+                                                CONF_colors.Remove((i + 1));
+                                                CONF_colors.Add((i + 1), Color.FromArgb(red, green, blue));
+                                            }
+                                            // The components are reset after each entry, so a parse
+                                            // failure in one entry cannot reuse numbers from the entry
+                                            // before it.
+                                            red = -1;
+                                            green = -1;
+                                            blue = -1;
                                         }
-                                        // The components are reset after each entry, so a parse
-                                        // failure in one entry cannot reuse numbers from the entry
-                                        // before it.
-                                        red = -1;
-                                        green = -1;
-                                        blue = -1;
                                     }
+                                    // This pushes the merged table into the colour buttons. Entries
+                                    // that were skipped keep their default colour.
+                                    InitColors();
                                 }
-                                // This pushes the merged table into the colour buttons. Entries
-                                // that were skipped keep their default colour.
-                                InitColors();
                             }
-                        }
-                        else if (varArray[0].StartsWith("CONF_layout")) {
-                            // Only CONF_layout1 and CONF_layout2 are set here, so these two must
-                            // stay the only layout options.
-                            if (varArray[1].ToLower() == "true") { CONF_layout1.Checked = false; CONF_layout2.Checked = true; }
-                            else { CONF_layout1.Checked = true; CONF_layout2.Checked = false; }
-                        }
-                        else if (varArray[0].StartsWith("CONF_tabcheck")) {
-                            // The value is expected to hold exactly 10 '¦'-separated flags, one
-                            // per tab, in key order 1 to 10.
-                            string[] tmpTabs = varArray[1].Split('¦');
-                            if (tmpTabs.Length == 10) {
-                                for (int i = 0; i < tmpTabs.Length; i++) {
-                                    // Only keys that InitConfig created are replaced, so the table
-                                    // always keeps exactly the keys 1 to 10.
-                                    if (CONF_tabcheck.ContainsKey((i + 1))) {
-                                        CONF_tabcheck.Remove((i + 1));
-                                        CONF_tabcheck.Add((i + 1), (tmpTabs[i].ToLower() == "true") ? true : false);
+                            else if (varArray[0].StartsWith("CONF_layout")) {
+                                // Only CONF_layout1 and CONF_layout2 are set here, so these two must
+                                // stay the only layout options.
+                                if (varArray[1].ToLower() == "true") { CONF_layout1.Checked = false; CONF_layout2.Checked = true; }
+                                else { CONF_layout1.Checked = true; CONF_layout2.Checked = false; }
+                            }
+                            else if (varArray[0].StartsWith("CONF_tabcheck")) {
+                                // The value is expected to hold exactly 10 '¦'-separated flags, one
+                                // per tab, in key order 1 to 10.
+                                string[] tmpTabs = varArray[1].Split('¦');
+                                if (tmpTabs.Length == 10) {
+                                    for (int i = 0; i < tmpTabs.Length; i++) {
+                                        // Only keys that InitConfig created are replaced, so the table
+                                        // always keeps exactly the keys 1 to 10.
+                                        if (CONF_tabcheck.ContainsKey((i + 1))) {
+                                            CONF_tabcheck.Remove((i + 1));
+                                            CONF_tabcheck.Add((i + 1), (tmpTabs[i].ToLower() == "true") ? true : false);
 
+                                        }
                                     }
+                                    // This copies the loaded flags into the TabCheck boxes. A line
+                                    // with the wrong count leaves the defaults in place.
+                                    InitTabs();
                                 }
-                                // This copies the loaded flags into the TabCheck boxes. A line
-                                // with the wrong count leaves the defaults in place.
-                                InitTabs();
                             }
-                        }
-                        else if (varArray[0].StartsWith("CONF_tabfocus")) { }
-                        else if (varArray[0].StartsWith("CONF_taborder")) { }
-                        else if (varArray[0].StartsWith("CONF_openwinmsg")) { CONF_openwinmsg.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_openwinpriv")) { CONF_openwinpriv.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_showtopic")) { CONF_showtopic.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_prefixsys")) { CONF_prefixsys.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_prefixuser")) { CONF_prefixuser.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_prefixctcp")) { CONF_prefixctcp.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_prefixemote")) { CONF_prefixemote.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_usehighlight")) { CONF_usehighlight.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_flash1")) { CONF_flash1.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_flash2")) { CONF_flash2.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_highflashtime")) { try { CONF_highflashtime.Value = Convert.ToInt32(varArray[1]); } catch { } }
-                        else if (varArray[0].StartsWith("CONF_highlight")) { CONF_highlight.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_flashwhole")) { CONF_flashwhole.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_customcolors")) {
-                            // The array length follows the saved entry count. An entry that fails
-                            // to convert stays 0.
-                            string[] tmpCustom = varArray[1].Split('¦');
-                            m_CustomColors = new int[tmpCustom.Length];
-                            for (int i = 0; i < tmpCustom.Length; i++) {
-                                try { m_CustomColors[i] = Convert.ToInt32(tmpCustom[i]); } catch { }
+                            else if (varArray[0].StartsWith("CONF_tabfocus")) { }
+                            else if (varArray[0].StartsWith("CONF_taborder")) { }
+                            else if (varArray[0].StartsWith("CONF_openwinmsg")) { CONF_openwinmsg.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_openwinpriv")) { CONF_openwinpriv.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_showtopic")) { CONF_showtopic.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_prefixsys")) { CONF_prefixsys.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_prefixuser")) { CONF_prefixuser.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_prefixctcp")) { CONF_prefixctcp.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_prefixemote")) { CONF_prefixemote.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_usehighlight")) { CONF_usehighlight.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_flash1")) { CONF_flash1.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_flash2")) { CONF_flash2.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_highflashtime")) { try { CONF_highflashtime.Value = Convert.ToInt32(varArray[1]); } catch { } }
+                            else if (varArray[0].StartsWith("CONF_highlight")) { CONF_highlight.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_flashwhole")) { CONF_flashwhole.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_customcolors")) {
+                                // The array length follows the saved entry count. An entry that fails
+                                // to convert stays 0.
+                                string[] tmpCustom = varArray[1].Split('¦');
+                                m_CustomColors = new int[tmpCustom.Length];
+                                for (int i = 0; i < tmpCustom.Length; i++) {
+                                    try { m_CustomColors[i] = Convert.ToInt32(tmpCustom[i]); } catch { }
+                                }
                             }
+                            else if (varArray[0].StartsWith("CONF_logfolder")) { CONF_logfolder.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_logprivchat")) { CONF_logprivchat.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_logchannels")) { CONF_logchannels.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_logmakefolder")) { CONF_logmakefolder.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_logusetimestamp")) { CONF_logusetimestamp.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_logtimestamp")) { CONF_logtimestamp.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_logstripmirc")) { CONF_logstripmirc.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_usetray")) { CONF_usetray.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_minimizetray")) { CONF_minimizetray.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_autoupdate")) { CONF_autoupdate.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_autoinvite")) { CONF_autoinvite.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_alwaysontop")) { CONF_alwaysontop.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_keepopen")) { CONF_keepopen.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_rejoinkick")) { CONF_rejoinkick.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_linksdefault")) { if (varArray[1].ToLower() == "true") { CONF_linksdefault.Checked = true; CONF_linkscustom.Checked = false; } else { CONF_linksdefault.Checked = false; CONF_linkscustom.Checked = true; } }
+                            else if (varArray[0].StartsWith("CONF_linksbrowser")) { CONF_linksbrowser.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_nickcolors")) { CONF_nickcolors.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_useident")) { CONF_useident.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_identnick")) { CONF_identnick.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_identsys")) { CONF_identsys.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_identport")) { CONF_identport.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_autoreconnect")) { CONF_autoreconnect.Checked = (varArray[1].ToLower() == "true") ? true : false; }
+                            else if (varArray[0].StartsWith("CONF_reconnectafter")) { try { CONF_reconnectafter.Value = Convert.ToInt32(varArray[1]); } catch { } }
+                            else if (varArray[0].StartsWith("CONF_quitmsg")) { CONF_quitmsg.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_usernick")) { CONF_usernick.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_nick2")) { CONF_nick2.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_nick")) { CONF_nick.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_realname")) { CONF_realname.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_autojoin")) { CONF_autojoin.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_dockbar")) { CONF_dockbar = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_serverhost")) { CONF_serverhost.Text = varArray[1]; }
+                            else if (varArray[0].StartsWith("CONF_serverport")) { CONF_serverport.Text = varArray[1]; }
                         }
-                        else if (varArray[0].StartsWith("CONF_logfolder")) { CONF_logfolder.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_logprivchat")) { CONF_logprivchat.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_logchannels")) { CONF_logchannels.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_logmakefolder")) { CONF_logmakefolder.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_logusetimestamp")) { CONF_logusetimestamp.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_logtimestamp")) { CONF_logtimestamp.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_logstripmirc")) { CONF_logstripmirc.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_usetray")) { CONF_usetray.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_minimizetray")) { CONF_minimizetray.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_autoupdate")) { CONF_autoupdate.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_autoinvite")) { CONF_autoinvite.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_alwaysontop")) { CONF_alwaysontop.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_keepopen")) { CONF_keepopen.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_rejoinkick")) { CONF_rejoinkick.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_linksdefault")) { if (varArray[1].ToLower() == "true") { CONF_linksdefault.Checked = true; CONF_linkscustom.Checked = false; } else { CONF_linksdefault.Checked = false; CONF_linkscustom.Checked = true; } }
-                        else if (varArray[0].StartsWith("CONF_linksbrowser")) { CONF_linksbrowser.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_nickcolors")) { CONF_nickcolors.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_useident")) { CONF_useident.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_identnick")) { CONF_identnick.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_identsys")) { CONF_identsys.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_identport")) { CONF_identport.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_autoreconnect")) { CONF_autoreconnect.Checked = (varArray[1].ToLower() == "true") ? true : false; }
-                        else if (varArray[0].StartsWith("CONF_reconnectafter")) { try { CONF_reconnectafter.Value = Convert.ToInt32(varArray[1]); } catch { } }
-                        else if (varArray[0].StartsWith("CONF_quitmsg")) { CONF_quitmsg.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_usernick")) { CONF_usernick.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_nick2")) { CONF_nick2.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_nick")) { CONF_nick.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_realname")) { CONF_realname.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_autojoin")) { CONF_autojoin.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_dockbar")) { CONF_dockbar = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_serverhost")) { CONF_serverhost.Text = varArray[1]; }
-                        else if (varArray[0].StartsWith("CONF_serverport")) { CONF_serverport.Text = varArray[1]; }
+                        // The loop ends when Peek returns -1 at end of file. Every line is read once,
+                        // in file order.
+                        varArray = null;
                     }
-                    // The loop ends when Peek returns -1 at end of file. Every line is read once,
-                    // in file order.
-                    varArray = null;
                 }
-                // The reader is closed only after the loop finishes reading.
-                config.Close(); config = null;
+                finally {
+                    // The reader is closed even when a line throws.
+                    config.Close(); config = null;
+                }
             }
         }
 
