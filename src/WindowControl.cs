@@ -1792,21 +1792,21 @@ namespace ZensaLix
         #region Menu Events
         public void Menu_RestoreWindow(object Sender, EventArgs e)
         {
-            MenuItem window = (MenuItem)Sender;
-            if (window != null)
+            MenuItem menuItem = (MenuItem)Sender;
+            if (menuItem != null)
             {
-                int pointer = GetArrayObjectFromString(window.Name);
+                int pointer = GetArrayObjectFromString(menuItem.Name);
                 if (pointer > -1)
                 {
-                    FormWindow window2 = (FormWindow)Windows[pointer];
-                    if (window2 != null)
+                    FormWindow window = (FormWindow)Windows[pointer];
+                    if (window != null)
                     {
-                        window2.WindowState = FormWindowState.Normal;
-                        if (window2.IsMdiChild)
+                        window.WindowState = FormWindowState.Normal;
+                        if (window.IsMdiChild)
                         {
-                            if (!window2.Visible)
+                            if (!window.Visible)
                             {
-                                window2.Visible = true;
+                                window.Visible = true;
                             }
                         }
                     }
@@ -1815,22 +1815,22 @@ namespace ZensaLix
         }
         public void Menu_MinimizeWindow(object Sender, EventArgs e)
         {
-            MenuItem window = (MenuItem)Sender;
-            if (window != null)
+            MenuItem menuItem = (MenuItem)Sender;
+            if (menuItem != null)
             {
-                int pointer = GetArrayObjectFromString(window.Name);
+                int pointer = GetArrayObjectFromString(menuItem.Name);
                 if (pointer > -1)
                 {
-                    FormWindow window2 = (FormWindow)Windows[pointer];
-                    if (window2 != null)
+                    FormWindow window = (FormWindow)Windows[pointer];
+                    if (window != null)
                     {
-                        if (window2.IsMdiChild)
+                        if (window.IsMdiChild)
                         {
-                            window2.Visible = false;
+                            window.Visible = false;
                         }
                         else
                         {
-                            window2.WindowState = FormWindowState.Minimized;
+                            window.WindowState = FormWindowState.Minimized;
                         }
                     }
                 }
@@ -1838,84 +1838,84 @@ namespace ZensaLix
         }
         public void Menu_MaximizeWindow(object Sender, EventArgs e)
         {
-            MenuItem window = (MenuItem)Sender;
-            if (window != null)
+            MenuItem menuItem = (MenuItem)Sender;
+            if (menuItem != null)
             {
-                int pointer = GetArrayObjectFromString(window.Name);
+                int pointer = GetArrayObjectFromString(menuItem.Name);
                 if (pointer > -1)
                 {
-                    FormWindow window2 = (FormWindow)Windows[pointer];
-                    if (window2 != null)
+                    FormWindow window = (FormWindow)Windows[pointer];
+                    if (window != null)
                     {
-                        window2.WindowState = FormWindowState.Maximized;
+                        window.WindowState = FormWindowState.Maximized;
                     }
                 }
             }
         }
         public void Menu_NextWindow(object Sender, EventArgs e)
         {
-            MenuItem window = (MenuItem)Sender;
-            if (window != null)
+            MenuItem menuItem = (MenuItem)Sender;
+            if (menuItem != null)
             {
-                int pointer = GetArrayObjectFromString(window.Name);
+                int pointer = GetArrayObjectFromString(menuItem.Name);
                 // There is no wrap-around. The last window has no next window, and the first has
                 // no previous one.
                 if (pointer > -1 && pointer + 1 >= 0 && pointer + 1 <= Windows.Count - 1)
                 {
-                    FormWindow window2 = (FormWindow)Windows[pointer + 1];
-                    if (window2 != null)
+                    FormWindow window = (FormWindow)Windows[pointer + 1];
+                    if (window != null)
                     {
-                        ActiveWindow = window2.Name;
-                        window2.Activate();
+                        ActiveWindow = window.Name;
+                        window.Activate();
                     }
                 }
             }
         }
         public void Menu_PreviousWindow(object Sender, EventArgs e)
         {
-            MenuItem window = (MenuItem)Sender;
-            if (window != null)
+            MenuItem menuItem = (MenuItem)Sender;
+            if (menuItem != null)
             {
-                int pointer = GetArrayObjectFromString(window.Name);
+                int pointer = GetArrayObjectFromString(menuItem.Name);
                 if (pointer > -1 && pointer - 1 >= 0 && pointer - 1 <= Windows.Count - 1)
                 {
-                    FormWindow window2 = (FormWindow)Windows[pointer - 1];
-                    if (window2 != null)
+                    FormWindow window = (FormWindow)Windows[pointer - 1];
+                    if (window != null)
                     {
-                        ActiveWindow = window2.Name;
-                        window2.Activate();
+                        ActiveWindow = window.Name;
+                        window.Activate();
                     }
                 }
             }
         }
         public void Menu_CloseWindow(object Sender, EventArgs e)
         {
-            MenuItem window = (MenuItem)Sender;
-            if (window != null)
+            MenuItem menuItem = (MenuItem)Sender;
+            if (menuItem != null)
             {
-                int pointer = GetArrayObjectFromString(window.Name);
+                int pointer = GetArrayObjectFromString(menuItem.Name);
                 if (pointer > -1)
                 {
-                    FormWindow window2 = (FormWindow)Windows[pointer];
-                    if (window2 != null)
+                    FormWindow window = (FormWindow)Windows[pointer];
+                    if (window != null)
                     {
-                        window2.Dispose();
+                        window.Dispose();
                     }
                 }
             }
         }
         public void Menu_DockWindow(object Sender, EventArgs e)
         {
-            MenuItem window = (MenuItem)Sender;
-            if (window != null)
+            MenuItem menuItem = (MenuItem)Sender;
+            if (menuItem != null)
             {
-                int pointer = GetArrayObjectFromString(window.Name);
+                int pointer = GetArrayObjectFromString(menuItem.Name);
                 if (pointer > -1)
                 {
-                    FormWindow window2 = (FormWindow)Windows[pointer];
-                    if (window2 != null)
+                    FormWindow window = (FormWindow)Windows[pointer];
+                    if (window != null)
                     {
-                        AttachDetachWindow(window2.Name);
+                        AttachDetachWindow(window.Name);
                     }
                 }
             }
@@ -1993,13 +1993,13 @@ namespace ZensaLix
         }
         private void Messages_OpenUserTab(object Sender, EventArgs e)
         {
-            MenuItem window = (MenuItem)Sender;
+            MenuItem menuItem = (MenuItem)Sender;
             string _Name = GetSelectedWindow();
 
-            if (_Name != null && window != null)
+            if (_Name != null && menuItem != null)
             {
                 string[] winElement = _Name.Split('¦');
-                string user = window.Name;
+                string user = menuItem.Name;
 
                 if (user != null)
                 {
@@ -2058,10 +2058,10 @@ namespace ZensaLix
         private void Messages_UserMenuClick(object Sender, EventArgs e)
         {
             string _Name = GetSelectedWindow();
-            MenuItem messageMenuInfo1 = (MenuItem)Sender;
-            if (_Name != null && messageMenuInfo1 != null)
+            MenuItem menuItem = (MenuItem)Sender;
+            if (_Name != null && menuItem != null)
             {
-                mainForm.ParseOutput("/" + messageMenuInfo1.Tag + " " + messageMenuInfo1.Name, _Name);
+                mainForm.ParseOutput("/" + menuItem.Tag + " " + menuItem.Name, _Name);
             }
         }
         private void UserMenu_Click(object Sender, EventArgs e)
