@@ -48,10 +48,10 @@ namespace ZensaLix
         }
         /// <summary>
         /// Creates a server, channel or query window and registers it. _Element is the target
-        /// ("#chan", "!nick" or the server name itself). _Element2 is the server it belongs to.
+        /// ("#chan", "!nick" or the server name itself). _Server is the server it belongs to.
         /// When both are equal (ignoring case), this is the server's own window.
         /// </summary>
-        public void AddWindow(string _Element, string _Element2, bool _Focus, string _Server, int _Port)
+        public void AddWindow(string _Element, string _Server, bool _Focus, string _ServerHost, int _Port)
         {
             FormWindow window = null;
             TextBox inputBox = null;
@@ -69,16 +69,16 @@ namespace ZensaLix
             {
                 disName = disName.Substring(1);
             }
-            else if (_Element.StartsWith("#") == true && mainForm.Channel(_Element + "¦" + _Element2) == null)
+            else if (_Element.StartsWith("#") == true && mainForm.Channel(_Element + "¦" + _Server) == null)
             {
-                ChannelControl channel = new ChannelControl(mainForm, _Element, _Element2, disName);
+                ChannelControl channel = new ChannelControl(mainForm, _Element, _Server, disName);
                 channel.TopicChanged += new EventHandler(TopicChanged);
-                mainForm.Channels.Add((_Element + "¦" + _Element2), channel);
+                mainForm.Channels.Add((_Element + "¦" + _Server), channel);
             }
 
             // A server window is detected by the element matching the server name. It gets no user
             // list, topic box or "¦" in its name.
-            if (_Element == _Element2.ToLower())
+            if (_Element == _Server.ToLower())
             {
                 isSingleWindow = true;
             }
@@ -88,9 +88,9 @@ namespace ZensaLix
             // reopened window does not lose its lines.
             if (isSingleWindow == false)
             {
-                if (mainForm.History.ContainsKey(_Element + "¦" + _Element2) == false)
+                if (mainForm.History.ContainsKey(_Element + "¦" + _Server) == false)
                 {
-                    mainForm.History.Add((_Element + "¦" + _Element2), arr);
+                    mainForm.History.Add((_Element + "¦" + _Server), arr);
                 }
             }
             else
@@ -100,23 +100,23 @@ namespace ZensaLix
                     mainForm.History.Add(_Element, arr);
                 }
             }
+            string winName = "";
             string winText = "";
-            string winElement2 = "";
             if (isSingleWindow == false)
             {
-                winElement2 = disName;
-                // The window Name is the lookup key for every other method here. _Element2 is not
+                winText = disName;
+                // The window Name is the lookup key for every other method here. _Server is not
                 // lowercased at this point, and lookups compare without case.
-                winText = _Element + "¦" + _Element2;
+                winName = _Element + "¦" + _Server;
             }
             else
             {
-                winElement2 = "Server";
-                winText = _Element;
+                winText = "Server";
+                winName = _Element;
             }
 
-            window = new FormWindow(winText, mainForm, _Server, _Port, mainForm.AutoRecon);
-            window.Text = winElement2; //Name
+            window = new FormWindow(winName, mainForm, _ServerHost, _Port, mainForm.AutoRecon);
+            window.Text = winText; //Name
             window.ClientSize = new Size(500, 400); //Size
             window.Disposed += CloseWindow;
             window.Activated += ChangeFocus;
@@ -400,7 +400,7 @@ namespace ZensaLix
                 {
                     addString = " " + disName;
                 }
-                //Add the new window after Element2
+                //Add the new window after _Server
                 int setPointer = -1;
                 for (int i = 0; i < Windows.Count; i++)
                 {
@@ -408,7 +408,7 @@ namespace ZensaLix
                     if (window2 != null)
                     {
                         string[] winElements = window2.Name.Split('¦');
-                        if (window2.Name.ToLower() == _Element2.ToLower() || (winElements.Length == 2 && winElements[1].ToLower() == _Element2.ToLower()))
+                        if (window2.Name.ToLower() == _Server.ToLower() || (winElements.Length == 2 && winElements[1].ToLower() == _Server.ToLower()))
                         {
                             setPointer = i;
                         }
@@ -428,7 +428,7 @@ namespace ZensaLix
                 Windows.Add(window);
                 addString = " Server";
             }
-            mainForm.dockBar.Add(window.Name, _Element2, addString);
+            mainForm.dockBar.Add(window.Name, _Server, addString);
 
             // Focus
             if (_Focus)
@@ -1536,16 +1536,16 @@ namespace ZensaLix
             {
                 string _Name = window.Name;
                 string[] winElements = _Name.Split('¦');
-                string realElement2 = null;
+                string server = null;
                 // Names without "¦" are server windows, and their whole name is the server key
                 // that child windows carry after "¦".
                 if (winElements.Length == 2)
                 {
-                    realElement2 = winElements[1];
+                    server = winElements[1];
                 }
                 else
                 {
-                    realElement2 = _Name;
+                    server = _Name;
                 }
 
                 if (_Name != null)
@@ -1582,7 +1582,7 @@ namespace ZensaLix
                             if (mainForm.windowControl.GetWindowFromInt(i) != null)
                             {
                                 winElements2 = mainForm.windowControl.GetWindowFromInt(i).Split('¦');
-                                if (winElements2.Length > 1 && winElements2[1].ToLower() == realElement2.ToLower())
+                                if (winElements2.Length > 1 && winElements2[1].ToLower() == server.ToLower())
                                 {
                                     // Entries are joined with "£" as the separator. Example:
                                     // "#a¦irc.x£!bob¦irc.x£". The trailing "£" is trimmed below
@@ -1615,9 +1615,9 @@ namespace ZensaLix
                                 }
                             }
                         }
-                        if (mainForm.serverControl.IsConnected(realElement2))
+                        if (mainForm.serverControl.IsConnected(server))
                         {
-                            mainForm.serverControl.Disconnect(realElement2);
+                            mainForm.serverControl.Disconnect(server);
                         }
                         RemoveDock(_Name);
 
