@@ -1034,9 +1034,9 @@ namespace ZensaLix
         /// <summary>
         /// Rebuilds the right-click menu of a window's message box. _Type 0 is the default menu for
         /// the window kind, 1 is a channel word under the mouse, and 2 is a nick under the mouse.
-        /// _Variabel carries that word.
+        /// _Word carries that word.
         /// </summary>
-        public void RefreshChannelMenu(string _Name, int _Type, string _Variabel)
+        public void RefreshChannelMenu(string _Name, int _Type, string _Word)
         {
             RichTextBox messageBox;
             ContextMenu messageMenu;
@@ -1185,31 +1185,31 @@ namespace ZensaLix
                             {
                                 MenuItem messageMenu1 = new MenuItem();
                                 messageMenu1.Name = "MessageLink1";
-                                messageMenu1.Text = "Join " + _Variabel;
+                                messageMenu1.Text = "Join " + _Word;
                                 messageMenu1.Click += (sender, e) =>
                                 {
-                                    mainForm.serverControl.SendRaw("JOIN " + _Variabel, Param[1]);
+                                    mainForm.serverControl.SendRaw("JOIN " + _Word, Param[1]);
                                 };
                                 MenuItem messageMenu2 = new MenuItem();
                                 messageMenu2.Name = "MessageLink2";
                                 messageMenu2.Text = "Show Users";
                                 messageMenu2.Click += (sender, e) =>
                                 {
-                                    mainForm.serverControl.SendRaw("NAMES " + _Variabel, Param[1]);
+                                    mainForm.serverControl.SendRaw("NAMES " + _Word, Param[1]);
                                 };
                                 MenuItem messageMenu3 = new MenuItem();
                                 messageMenu3.Name = "MessageLink3";
                                 messageMenu3.Text = "Show Topic";
                                 messageMenu3.Click += (sender, e) =>
                                 {
-                                    mainForm.serverControl.SendRaw("TOPIC " + _Variabel, Param[1]);
+                                    mainForm.serverControl.SendRaw("TOPIC " + _Word, Param[1]);
                                 };
                                 MenuItem messageMenu4 = new MenuItem();
                                 messageMenu4.Name = "MessageLink4";
                                 messageMenu4.Text = "Show Mode";
                                 messageMenu4.Click += (sender, e) =>
                                 {
-                                    mainForm.serverControl.SendRaw("MODE " + _Variabel, Param[1]);
+                                    mainForm.serverControl.SendRaw("MODE " + _Word, Param[1]);
                                 };
 
                                 messageMenu = new ContextMenu();
@@ -1220,127 +1220,127 @@ namespace ZensaLix
                                 MenuItem messageMenu1 = new MenuItem();
                                 // For nick menus each item's Name holds the nick.
                                 // Messages_UserMenuClick builds "/tag nick" from it.
-                                messageMenu1.Name = _Variabel;
+                                messageMenu1.Name = _Word;
                                 messageMenu1.Text = "Open Tab";
                                 messageMenu1.Click += new EventHandler(Messages_OpenUserTab);
 
                                 MenuItem messageInfoMenu1 = new MenuItem();
-                                messageInfoMenu1.Name = _Variabel;
+                                messageInfoMenu1.Name = _Word;
                                 messageInfoMenu1.Text = "Whois";
                                 messageInfoMenu1.Tag = "whois";
                                 messageInfoMenu1.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageInfoMenu2 = new MenuItem();
-                                messageInfoMenu2.Name = _Variabel;
+                                messageInfoMenu2.Name = _Word;
                                 messageInfoMenu2.Text = "Who";
                                 messageInfoMenu2.Tag = "who";
                                 messageInfoMenu2.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageInfoMenu3 = new MenuItem();
-                                messageInfoMenu3.Name = _Variabel;
+                                messageInfoMenu3.Name = _Word;
                                 messageInfoMenu3.Text = "Whowas";
                                 messageInfoMenu3.Tag = "whowas";
                                 messageInfoMenu3.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageMenu2 = new MenuItem();
-                                messageMenu2.Name = _Variabel;
+                                messageMenu2.Name = _Word;
                                 messageMenu2.Text = "Info";
                                 messageMenu2.MenuItems.AddRange(new MenuItem[] { messageInfoMenu1, messageInfoMenu2, messageInfoMenu3 });
 
                                 MenuItem messageOperatorMenu1 = new MenuItem();
-                                messageOperatorMenu1.Name = _Variabel;
+                                messageOperatorMenu1.Name = _Word;
                                 messageOperatorMenu1.Text = "Kill";
                                 messageOperatorMenu1.Tag = "kill";
                                 messageOperatorMenu1.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageOperatorMenu2 = new MenuItem();
-                                messageOperatorMenu2.Name = _Variabel;
+                                messageOperatorMenu2.Name = _Word;
                                 messageOperatorMenu2.Text = "-";
 
                                 MenuItem messageOperatorMenu3 = new MenuItem();
-                                messageOperatorMenu3.Name = _Variabel;
+                                messageOperatorMenu3.Name = _Word;
                                 messageOperatorMenu3.Text = "Kick";
                                 messageOperatorMenu3.Tag = "kick";
                                 messageOperatorMenu3.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageOperatorMenu4 = new MenuItem();
-                                messageOperatorMenu4.Name = _Variabel;
+                                messageOperatorMenu4.Name = _Word;
                                 messageOperatorMenu4.Text = "Ban";
                                 messageOperatorMenu4.Tag = "ban";
                                 messageOperatorMenu4.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageOperatorMenu5 = new MenuItem();
-                                messageOperatorMenu5.Name = _Variabel;
+                                messageOperatorMenu5.Name = _Word;
                                 messageOperatorMenu5.Text = "Kick/Ban";
                                 messageOperatorMenu5.Tag = "kickban";
                                 messageOperatorMenu5.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageOperatorMenu6 = new MenuItem();
-                                messageOperatorMenu6.Name = _Variabel;
+                                messageOperatorMenu6.Name = _Word;
                                 messageOperatorMenu6.Text = "-";
 
                                 MenuItem messageOperatorMenu7 = new MenuItem();
-                                messageOperatorMenu7.Name = _Variabel;
+                                messageOperatorMenu7.Name = _Word;
                                 messageOperatorMenu7.Text = "Give Op";
                                 messageOperatorMenu7.Tag = "op";
                                 messageOperatorMenu7.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageOperatorMenu8 = new MenuItem();
-                                messageOperatorMenu8.Name = _Variabel;
+                                messageOperatorMenu8.Name = _Word;
                                 messageOperatorMenu8.Text = "Take Op";
                                 messageOperatorMenu8.Tag = "deop";
                                 messageOperatorMenu8.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageOperatorMenu9 = new MenuItem();
-                                messageOperatorMenu9.Name = _Variabel;
+                                messageOperatorMenu9.Name = _Word;
                                 messageOperatorMenu9.Text = "-";
 
                                 MenuItem messageOperatorMenu10 = new MenuItem();
-                                messageOperatorMenu10.Name = _Variabel;
+                                messageOperatorMenu10.Name = _Word;
                                 messageOperatorMenu10.Text = "Give Voice";
                                 messageOperatorMenu10.Tag = "voice";
                                 messageOperatorMenu10.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageOperatorMenu11 = new MenuItem();
-                                messageOperatorMenu11.Name = _Variabel;
+                                messageOperatorMenu11.Name = _Word;
                                 messageOperatorMenu11.Text = "Take Voice";
                                 messageOperatorMenu11.Tag = "devoice";
                                 messageOperatorMenu11.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageMenu3 = new MenuItem();
-                                messageMenu3.Name = _Variabel;
+                                messageMenu3.Name = _Word;
                                 messageMenu3.Text = "Operate";
                                 messageMenu3.MenuItems.AddRange(new MenuItem[] { messageOperatorMenu1, messageOperatorMenu2, messageOperatorMenu3, messageOperatorMenu4, messageOperatorMenu5, messageOperatorMenu6, messageOperatorMenu7, messageOperatorMenu8, messageOperatorMenu9, messageOperatorMenu10, messageOperatorMenu11 });
 
                                 MenuItem messageCTCPMenu1 = new MenuItem();
-                                messageCTCPMenu1.Name = _Variabel;
+                                messageCTCPMenu1.Name = _Word;
                                 messageCTCPMenu1.Text = "Version";
                                 messageCTCPMenu1.Tag = "version";
                                 messageCTCPMenu1.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageCTCPMenu2 = new MenuItem();
-                                messageCTCPMenu2.Name = _Variabel;
+                                messageCTCPMenu2.Name = _Word;
                                 messageCTCPMenu2.Text = "Ping";
                                 messageCTCPMenu2.Tag = "ping";
                                 messageCTCPMenu2.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageCTCPMenu3 = new MenuItem();
-                                messageCTCPMenu3.Name = _Variabel;
+                                messageCTCPMenu3.Name = _Word;
                                 messageCTCPMenu3.Text = "Time";
                                 messageCTCPMenu3.Tag = "time";
                                 messageCTCPMenu3.Click += new EventHandler(Messages_UserMenuClick);
 
                                 MenuItem messageMenu4 = new MenuItem();
-                                messageMenu4.Name = _Variabel;
+                                messageMenu4.Name = _Word;
                                 messageMenu4.Text = "CTCP";
                                 messageMenu4.MenuItems.AddRange(new MenuItem[] { messageCTCPMenu1, messageCTCPMenu2, messageCTCPMenu3 });
 
                                 MenuItem messageMenu5 = new MenuItem();
-                                messageMenu5.Name = _Variabel;
+                                messageMenu5.Name = _Word;
                                 messageMenu5.Text = "DCC";
 
                                 MenuItem messageMenu6 = new MenuItem();
-                                messageMenu6.Name = _Variabel;
+                                messageMenu6.Name = _Word;
                                 messageMenu6.Text = "SLAP!";
                                 messageMenu6.Tag = "slap";
                                 messageMenu6.Click += new EventHandler(Messages_UserMenuClick);
