@@ -659,8 +659,7 @@ namespace ZensaLix
                         string[] info = new string[4];
                         if (mainForm.UserInfo.ContainsKey(_Name))
                         {
-                            string[] infoIn = (string[])mainForm.UserInfo[_Name];
-                            info = infoIn;
+                            info = (string[])mainForm.UserInfo[_Name];
                             mainForm.UserInfo.Remove(_Name);
                         }
                         mainForm.UserInfo.Add(_NewName, info);
